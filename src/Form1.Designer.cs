@@ -672,8 +672,14 @@ namespace apcdemo
 		{
 			if (!fs_crawl_thread.IsAlive && !cloud_check_thread.IsAlive && !cloud_recheck_thread.IsAlive)
 			{
+				if (folder_browser_dialog.ShowDialog() != DialogResult.OK)
+				{
+					return;
+				}
+				scan_dir = folder_browser_dialog.SelectedPath;
 				button.Enabled = false;
 				combo_box_auth_url.Enabled = false;
+				Module1.apc_set_auth_url(combo_box_auth_url.Text);
 				_apc_status apc_auth_result = Module1.apc_authenticate();
 				if (apc_auth_result == _apc_status.APC_CLIENT_OUTDATED)
 				{
@@ -744,6 +750,7 @@ namespace apcdemo
 			{
 				button.Enabled = false;
 				Logger.log_info("Scan stop requested!");
+				set_finish_text("Scan stopped!");
 				set_scan_stop(true);
 			}
 		}
@@ -1035,6 +1042,10 @@ namespace apcdemo
 			{
 				case _apc_hash_category.APC_CAT_UNKNOWN:
 					files_unknown++;
+					if (status == _apc_hash_status.APC_HINFO_UPLOADABLE)
+					{
+						uploads_requested++;
+					}
 					break;
 				case _apc_hash_category.APC_CAT_GOODWARE:
 					files_clean++;
@@ -1227,6 +1238,18 @@ namespace apcdemo
 					item4.Add("column", 1);
 					item4.Add("text", category_string);
 					result_queue.Enqueue(item4);
+					// move the row where a first check places this category
+					Hashtable item5 = new Hashtable();
+					if (category == _apc_hash_category.APC_CAT_GOODWARE)
+					{
+						item5.Add("type", (int)5);
+					}
+					else
+					{
+						item5.Add("type", (int)4);
+					}
+					item5.Add("item", file_list_item);
+					result_queue.Enqueue(item5);
 				}
 				Hashtable item1 = new Hashtable();
 				item1.Add("type", 2);
