@@ -43,7 +43,7 @@ namespace apcdemo
 
 		private void label_link_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
 		{
-			System.Diagnostics.Process.Start(link_url);
+			Form1.open_on_desktop(link_url);
 		}
 	}
 }

@@ -1008,12 +1008,12 @@ namespace apcdemo
 
 		private void label_link_feedback_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
 		{
-			System.Diagnostics.Process.Start("http://www.vendor.example/protection-cloud-feedback");
+			open_on_desktop("http://www.vendor.example/protection-cloud-feedback");
 		}
 
 		private void label_link_about_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
 		{
-			System.Diagnostics.Process.Start("http://www.vendor.example/en/protection-cloud#tab2");
+			open_on_desktop("http://www.vendor.example/en/protection-cloud#tab2");
 		}
 
 		public static unsafe int check_status_cb(_apc_file_info* fi, _apc_hash_status status, _apc_hash_category category, _apc_hash_info* info, uint retry, void* user_data)

@@ -207,7 +207,20 @@ namespace apcdemo
 
 		private void list_view_menu_show_file_location_Click(object sender, EventArgs e)
 		{
-			System.Diagnostics.Process.Start(Path.GetDirectoryName(list_view.SelectedItems[0].Text));
+			open_on_desktop(Path.GetDirectoryName(list_view.SelectedItems[0].Text));
+		}
+
+		// Hands a folder or page to the desktop; Mono's Process.Start can't hand one to xdg-open, so there it starts xdg-open itself.
+		internal static void open_on_desktop(String target)
+		{
+			if (Environment.OSVersion.Platform == PlatformID.Unix)
+			{
+				System.Diagnostics.Process.Start("xdg-open", "\"" + target + "\"");
+			}
+			else
+			{
+				System.Diagnostics.Process.Start(target);
+			}
 		}
 	}
 
