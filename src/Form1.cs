@@ -114,7 +114,6 @@ namespace apcdemo
 		private static unsafe void cloud_recheck_worker()
 		{
 			String filename;
-			_apc_status result;
 			while (!get_scan_stop())
 			{
 				if (!recheck_queue.TryDequeue(out filename))
@@ -133,6 +132,7 @@ namespace apcdemo
 					continue;
 				}
 				file_recheck_retries[filename] = (int)file_recheck_retries[filename] + 1;
+				_apc_status result = _apc_status.APC_SUCCESS;
 				int upload_retries = (int)file_upload_retries[filename];
 				if (upload_retries > max_upload_retries)
 				{
@@ -151,10 +151,10 @@ namespace apcdemo
 				else
 				{
 					result = Module1.apc_check_hash(filename, (byte[])file_hash[filename], (ulong)(long)file_size[filename], recheck_status_cb, null);
-					if (_apc_status.APC_SUCCESS != result)
-					{
-						Logger.log_warning("ReCheck failed: " + filename + " - " + new String(Module1.apc_strerror(result)));
-					}
+				}
+				if (_apc_status.APC_SUCCESS != result)
+				{
+					Logger.log_warning("ReCheck failed: " + filename + " - " + new String(Module1.apc_strerror(result)));
 				}
 			}
 			Logger.log_info("Cloud recheck ended");
