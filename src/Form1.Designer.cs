@@ -117,9 +117,9 @@ namespace apcdemo
 
         private void free_resources()
         {
-            if (_apc_status.APC_SUCCESS != apcdemo.Module1.apc_uninitialize())
+            if (_apc_status.APC_SUCCESS != Module1.apc_uninitialize())
             {
-                apcdemo.Logger.log_error("Failed to uninitialize the APC library");
+                Logger.log_error("Failed to uninitialize the APC library");
             }
            
             if (components != null)
@@ -684,7 +684,7 @@ namespace apcdemo
 				if (apc_auth_result == _apc_status.APC_CLIENT_OUTDATED)
 				{
 					label_status.Text = "Client outdated: " + new String(Module1.apc_strerror(apc_auth_result));
-					apcdemo.Logger.log_error("Client outdated: " + new String(Module1.apc_strerror(apc_auth_result)));
+					Logger.log_error("Client outdated: " + new String(Module1.apc_strerror(apc_auth_result)));
 				}
 				else if (_apc_status.APC_SUCCESS != apc_auth_result)
 				{
@@ -694,7 +694,7 @@ namespace apcdemo
 					button.Enabled = true;
 					combo_box_auth_url.Enabled = true;
 					label_status.Text = "Error authenticating: " + new String(Module1.apc_strerror(apc_auth_result));
-					apcdemo.Logger.log_error("Error authenticating: " + new String(Module1.apc_strerror(apc_auth_result)));
+					Logger.log_error("Error authenticating: " + new String(Module1.apc_strerror(apc_auth_result)));
 				}
 				else
 				{
@@ -775,9 +775,7 @@ namespace apcdemo
 			String status_display;
 			String[] vect;
 			int i, j;
-			DateTime ttime = DateTime.Now;
 			timer_update_gui.Stop();
-			bool is_detecting_proxy = proxy_detect_thread.IsAlive;
 			bool is_fs_crawl_active = fs_crawl_thread.IsAlive;
 			bool is_cloud_check_active = cloud_check_thread.IsAlive;
 			bool is_cloud_recheck_active = cloud_recheck_thread.IsAlive;
@@ -790,7 +788,6 @@ namespace apcdemo
 			int temp_files_infected = files_infected;
 			int temp_files_rechecked = files_rechecked;
 			int temp_uploads_requested = uploads_requested;
-			int temp_uploads_started = uploads_started;
 			int temp_uploads_finished = uploads_finished;
 			int temp_uploads_running = (uploads_started - uploads_finished - uploads_aborted);
 			int temp_uploads_failed = uploads_failed;
@@ -810,8 +807,7 @@ namespace apcdemo
 			if (TextRenderer.MeasureText(status_display, label_status.Font).Width > label_status_width)
 			{
 				String label_status_display_ellipsis = "...";
-				char Char1 = System.IO.Path.DirectorySeparatorChar;
-				String DirectorySeparatorChar = Char1.ToString();
+				String DirectorySeparatorChar = System.IO.Path.DirectorySeparatorChar.ToString();
 				vect = status_display.Split(System.IO.Path.DirectorySeparatorChar);
 				if (vect.Length > 2)
 				{
@@ -1060,12 +1056,10 @@ namespace apcdemo
 			{
 				hash[i] = fi->hash[i];
 			}
-			System.DateTime saved_time = DateTime.Now;
-			String hash_hex = BitConverter.ToString(hash).Replace("-", "");
-			hash_hex = hash_hex.ToLower();
+			String hash_hex = BitConverter.ToString(hash).Replace("-", "").ToLower();
 			String size = Convert.ToString(fi->file_size);
 			String category_string = new String(Module1.apc_category_name(category));
-			String retry_string = saved_time.ToString("H:mm:ss") + " + " + Convert.ToString(retry);
+			String retry_string = DateTime.Now.ToString("H:mm:ss") + " + " + Convert.ToString(retry);
 			if (category == _apc_hash_category.APC_CAT_UNKNOWN)
 			{
 				if (status == _apc_hash_status.APC_HINFO_UPLOADABLE)
@@ -1123,11 +1117,11 @@ namespace apcdemo
 			Hashtable queue_content = new Hashtable();
 			if (category != _apc_hash_category.APC_CAT_GOODWARE)
 			{
-				queue_content.Add("type", (int)0);
+				queue_content.Add("type", 0);
 			}
 			else
 			{
-				queue_content.Add("type", (int)1);
+				queue_content.Add("type", 1);
 			}
 			queue_content.Add("item", item);
 			result_queue.Enqueue(queue_content);
@@ -1179,8 +1173,7 @@ namespace apcdemo
 				return 1; //cancel
 			}
 			String category_string = new String(Module1.apc_category_name(category));
-			DateTime saved_time = DateTime.Now;
-			String retry_string = saved_time.ToString("H:mm:ss") + " + " + Convert.ToString(retry);
+			String retry_string = DateTime.Now.ToString("H:mm:ss") + " + " + Convert.ToString(retry);
 			if (category == _apc_hash_category.APC_CAT_MALWARE)
 			{
 				category_string = "SUSPICIOUS";
@@ -1191,14 +1184,14 @@ namespace apcdemo
 				case _apc_hash_category.APC_CAT_UNKNOWN:
 					break;
 				case _apc_hash_category.APC_CAT_GOODWARE:
-					files_rechecked = files_rechecked + 1;
-					files_clean = files_clean + 1;
-					files_unknown = files_unknown - 1;
+					files_rechecked++;
+					files_clean++;
+					files_unknown--;
 					break;
 				default:
-					files_rechecked = files_rechecked + 1;
-					files_infected = files_infected + 1;
-					files_unknown = files_unknown - 1;
+					files_rechecked++;
+					files_infected++;
+					files_unknown--;
 					break;
 			}
 			global_worker_rwlock.ExitWriteLock();
@@ -1221,7 +1214,7 @@ namespace apcdemo
 				if (category != _apc_hash_category.APC_CAT_UNKNOWN)
 				{
 					Hashtable item3 = new Hashtable();
-					item3.Add("type", (int)3);
+					item3.Add("type", 3);
 					item3.Add("item", file_list_item);
 					if (category == _apc_hash_category.APC_CAT_GOODWARE)
 					{
@@ -1233,7 +1226,7 @@ namespace apcdemo
 					}
 					result_queue.Enqueue(item3);
 					Hashtable item4 = new Hashtable();
-					item4.Add("type", (int)2);
+					item4.Add("type", 2);
 					item4.Add("item", file_list_item);
 					item4.Add("column", 1);
 					item4.Add("text", category_string);
@@ -1242,11 +1235,11 @@ namespace apcdemo
 					Hashtable item5 = new Hashtable();
 					if (category == _apc_hash_category.APC_CAT_GOODWARE)
 					{
-						item5.Add("type", (int)5);
+						item5.Add("type", 5);
 					}
 					else
 					{
-						item5.Add("type", (int)4);
+						item5.Add("type", 4);
 					}
 					item5.Add("item", file_list_item);
 					result_queue.Enqueue(item5);
@@ -1275,20 +1268,18 @@ namespace apcdemo
 				}
 				result_queue.Enqueue(item1);
 				Hashtable item2 = new Hashtable();
-				item2.Add("type", (int)2);
+				item2.Add("type", 2);
 				item2.Add("item", file_list_item);
-				item2.Add("column", (int)6);
+				item2.Add("column", 6);
 				item2.Add("text", retry_string);
 				result_queue.Enqueue(item2);
 				if (file_recheck_retries.ContainsKey(filename))
 				{
-					int fi_recheck_retries = (int)file_recheck_retries[filename];
-					String col_text_retry_num = fi_recheck_retries.ToString();
 					Hashtable item = new Hashtable();
-					item.Add("type", (int)2);
+					item.Add("type", 2);
 					item.Add("item", file_list_item);
 					item.Add("column", 7);
-					item.Add("text", col_text_retry_num);
+					item.Add("text", file_recheck_retries[filename].ToString());
 					result_queue.Enqueue(item);
 				}
 				else
@@ -1334,7 +1325,7 @@ namespace apcdemo
 			if (file_lvitem.ContainsKey(filename))
 			{
 				Hashtable item = new Hashtable();
-				item.Add("type", (int)2);
+				item.Add("type", 2);
 				item.Add("item", file_lvitem[filename]);
 				item.Add("column", 3);
 				item.Add("text", "Requested");
@@ -1365,7 +1356,7 @@ namespace apcdemo
 			if (file_lvitem.ContainsKey(filename))
 			{
 				Hashtable item = new Hashtable();
-				item.Add("type", (int)2);
+				item.Add("type", 2);
 				item.Add("item", file_lvitem[filename]);
 				item.Add("column", 3);
 				item.Add("text", ul_progress + "%");

@@ -192,7 +192,7 @@ namespace apcdemo
 			if (file_lvitem.ContainsKey(filename))
 			{
 				Hashtable item = new Hashtable();
-				item.Add("type", (int)2);
+				item.Add("type", 2);
 				item.Add("item", file_lvitem[filename]);
 				item.Add("column", 3);
 				item.Add("text", upload_text);
