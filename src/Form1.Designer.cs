@@ -3,16 +3,8 @@ using System.ComponentModel;
 using System.Collections.Concurrent;
 using System.Collections;
 using System.Drawing;
-using System.IO;
-using System.Security.Cryptography;
 using System.Windows.Forms;
 using System.Threading;
-using System.Runtime.InteropServices;
-using System.Runtime.ExceptionServices;
-using System.Diagnostics;
-using System.Security;
-using System.Security.Permissions;
-using System.Configuration;
 namespace apcdemo
 {
 	public partial class Form1 : System.Windows.Forms.Form
@@ -92,27 +84,23 @@ namespace apcdemo
 		/// <summary>
 		/// Clean up any resources being used.
 		/// </summary>
-		[HandleProcessCorruptedStateExceptions]
 		protected override void Dispose(bool disposing)
 		{
 			if (disposing)
-            {
-                #region
-                        try { 
-                            free_resources();
-                        }
-                        finally 
-                        {
-                            base.Dispose(true);
-                        }
-                #endregion;
+			{
+				try
+				{
+					free_resources();
+				}
+				finally
+				{
+					base.Dispose(true);
+				}
 			}
 			else
 			{
 				base.Dispose(false);
 			}
-
-
 		}
 
         private void free_resources()
@@ -1383,14 +1371,13 @@ namespace apcdemo
 			global_worker_rwlock.ExitWriteLock();
 		}
 
-		static void set_scan_stop([MarshalAsAttribute(UnmanagedType.U1)] bool val)
+		static void set_scan_stop(bool val)
 		{
 			global_worker_rwlock.EnterWriteLock();
 			scan_stop = val;
 			global_worker_rwlock.ExitWriteLock();
 		}
 
-		[return: MarshalAsAttribute(UnmanagedType.U1)]
 		static bool get_scan_stop()
 		{
 			global_worker_rwlock.EnterReadLock();
