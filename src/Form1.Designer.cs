@@ -761,7 +761,7 @@ namespace apcdemo
 		{
 			Hashtable item;
 			String status_display;
-			String[] vect;
+			String[] path_parts;
 			int i, j;
 			timer_update_gui.Stop();
 			bool is_fs_crawl_active = fs_crawl_thread.IsAlive;
@@ -795,25 +795,25 @@ namespace apcdemo
 			if (TextRenderer.MeasureText(status_display, label_status.Font).Width > label_status_width)
 			{
 				String label_status_display_ellipsis = "...";
-				String DirectorySeparatorChar = System.IO.Path.DirectorySeparatorChar.ToString();
-				vect = status_display.Split(System.IO.Path.DirectorySeparatorChar);
-				if (vect.Length > 2)
+				String separator = System.IO.Path.DirectorySeparatorChar.ToString();
+				path_parts = status_display.Split(System.IO.Path.DirectorySeparatorChar);
+				if (path_parts.Length > 2)
 				{
-					for (i = 0; i < vect.Length - 1; ++i)
+					for (i = 0; i < path_parts.Length - 1; ++i)
 					{
-						String Str1 = vect[0];
+						String shortened = path_parts[0];
 						for (j = 1; j < i; ++j)
 						{
-							Str1 = Str1 + DirectorySeparatorChar + vect[j];
+							shortened = shortened + separator + path_parts[j];
 						}
-						Str1 = Str1 + DirectorySeparatorChar + "..." + DirectorySeparatorChar + vect[vect.Length - 1];
-						if (TextRenderer.MeasureText(Str1, label_status.Font).Width >= label_status_width)
+						shortened = shortened + separator + "..." + separator + path_parts[path_parts.Length - 1];
+						if (TextRenderer.MeasureText(shortened, label_status.Font).Width >= label_status_width)
 						{
 							break;
 						}
 						else
 						{
-							label_status_display_ellipsis = Str1;
+							label_status_display_ellipsis = shortened;
 						}
 					}
 				}
@@ -846,44 +846,36 @@ namespace apcdemo
 			{
 				result_queue.TryDequeue(out item);
 				int type = (int)(item["type"]);
+				ListViewItem list_view_item = (ListViewItem)(item["item"]);
 				switch (type)
 				{
 					case 0:
-						ListViewItem list_view_item = (ListViewItem)(item["item"]);
 						list_view.Items.Insert(0, list_view_item);
 						break;
 					case 1:
-						ListViewItem list_view_item1 = (ListViewItem)(item["item"]);
-						list_view.Items.Add(list_view_item1);
+						list_view.Items.Add(list_view_item);
 						break;
 					case 2:
-						ListViewItem list_view_item2 = (ListViewItem)(item["item"]);
-						int subitem_index = (int)(item["column"]);
-						String subitem_text = (String)(item["text"]);
-						list_view_item2.SubItems[subitem_index].Text = subitem_text;
+						list_view_item.SubItems[(int)(item["column"])].Text = (String)(item["text"]);
 						break;
 					case 3:
-						ListViewItem list_view_item3 = (ListViewItem)(item["item"]);
-						Color item_back_color = (Color)(item["color"]);
-						list_view_item3.BackColor = item_back_color;
+						list_view_item.BackColor = (Color)(item["color"]);
 						break;
 					case 4:
 						if (list_view.ListViewItemSorter != null)
 						{
 							break;
 						}
-						ListViewItem list_view_item4 = (ListViewItem)(item["item"]);
-						list_view.Items.Remove(list_view_item4);
-						list_view.Items.Insert(0, list_view_item4);
+						list_view.Items.Remove(list_view_item);
+						list_view.Items.Insert(0, list_view_item);
 						break;
 					case 5:
 						if (list_view.ListViewItemSorter != null)
 						{
 							break;
 						}
-						ListViewItem list_view_item5 = (ListViewItem)(item["item"]);
-						list_view.Items.Remove(list_view_item5);
-						list_view.Items.Add(list_view_item5);
+						list_view.Items.Remove(list_view_item);
+						list_view.Items.Add(list_view_item);
 						break;
 					default:
 						Logger.log_debug("Unknown LV update type: " + type);
@@ -917,10 +909,9 @@ namespace apcdemo
 			if (e.KeyCode == Keys.A && Control.ModifierKeys == Keys.Control)
 			{
 				Logger.log_debug("Ctrl+A pressed");
-				IEnumerator enumerator = list_view.Items.GetEnumerator();
-				while (enumerator.MoveNext())
+				foreach (ListViewItem list_view_item in list_view.Items)
 				{
-					((ListViewItem)(enumerator.Current)).Selected = true;
+					list_view_item.Selected = true;
 				}
 			}
 			if (e.KeyCode == Keys.C && Control.ModifierKeys == Keys.Control)
@@ -945,17 +936,14 @@ namespace apcdemo
 
 		private void list_view_menu_copy_hash_info_Click(object sender, EventArgs e)
 		{
-			IEnumerator enumerator;
-			String temp = "";
-			enumerator = list_view.SelectedItems.GetEnumerator();
-			while (enumerator.MoveNext())
+			String clipboard_text = "";
+			foreach (ListViewItem list_view_item in list_view.SelectedItems)
 			{
-				ListViewItem current = (ListViewItem)(enumerator.Current);
-				temp = temp + current.SubItems[4].Text + "\n";
+				clipboard_text = clipboard_text + list_view_item.SubItems[4].Text + "\n";
 			}
 			try
 			{
-				Clipboard.SetDataObject(temp, true);
+				Clipboard.SetDataObject(clipboard_text, true);
 			}
 			catch (Exception ex)
 			{
@@ -965,24 +953,19 @@ namespace apcdemo
 
 		private void list_view_menu_copy_file_info_Click(object sender, EventArgs e)
 		{
-			IEnumerator enumerator_file, enumerator_selected;
-			String temp = "";
-			enumerator_selected = list_view.SelectedItems.GetEnumerator();
-			while (enumerator_selected.MoveNext())
+			String clipboard_text = "";
+			foreach (ListViewItem list_view_item in list_view.SelectedItems)
 			{
-				ListViewItem list_view_item = (ListViewItem)enumerator_selected.Current;
-				enumerator_file = list_view_item.SubItems.GetEnumerator();
 				Queue queue = new Queue();
-				while (enumerator_file.MoveNext())
+				foreach (ListViewItem.ListViewSubItem list_view_subitem in list_view_item.SubItems)
 				{
-					ListViewItem.ListViewSubItem list_view_subitem = (ListViewItem.ListViewSubItem)enumerator_file.Current;
 					queue.Enqueue(list_view_subitem.Text);
 				}
-				temp += string.Join(", ", queue.ToArray()) + "\n";
+				clipboard_text += string.Join(", ", queue.ToArray()) + "\n";
 			}
 			try
 			{
-				Clipboard.SetDataObject(temp, true);
+				Clipboard.SetDataObject(clipboard_text, true);
 			}
 			catch (Exception ex)
 			{
@@ -1060,8 +1043,8 @@ namespace apcdemo
 				category_string = "SUSPICIOUS";
 			}
 			ListViewItem item = new ListViewItem(filename);
-			string[] dada = { "", "", "", "", "", "", "" };
-			item.SubItems.AddRange(dada);
+			string[] empty_subitems = { "", "", "", "", "", "", "" };
+			item.SubItems.AddRange(empty_subitems);
 			switch (category)
 			{
 				case _apc_hash_category.APC_CAT_UNKNOWN:
@@ -1201,74 +1184,74 @@ namespace apcdemo
 				Object file_list_item = file_lvitem[filename];
 				if (category != _apc_hash_category.APC_CAT_UNKNOWN)
 				{
-					Hashtable item3 = new Hashtable();
-					item3.Add("type", 3);
-					item3.Add("item", file_list_item);
+					Hashtable color_update = new Hashtable();
+					color_update.Add("type", 3);
+					color_update.Add("item", file_list_item);
 					if (category == _apc_hash_category.APC_CAT_GOODWARE)
 					{
-						item3.Add("color", Color.LightGreen);
+						color_update.Add("color", Color.LightGreen);
 					}
 					else
 					{
-						item3.Add("color", Color.LightPink);
+						color_update.Add("color", Color.LightPink);
 					}
-					result_queue.Enqueue(item3);
-					Hashtable item4 = new Hashtable();
-					item4.Add("type", 2);
-					item4.Add("item", file_list_item);
-					item4.Add("column", 1);
-					item4.Add("text", category_string);
-					result_queue.Enqueue(item4);
+					result_queue.Enqueue(color_update);
+					Hashtable category_update = new Hashtable();
+					category_update.Add("type", 2);
+					category_update.Add("item", file_list_item);
+					category_update.Add("column", 1);
+					category_update.Add("text", category_string);
+					result_queue.Enqueue(category_update);
 					// move the row where a first check places this category
-					Hashtable item5 = new Hashtable();
+					Hashtable position_update = new Hashtable();
 					if (category == _apc_hash_category.APC_CAT_GOODWARE)
 					{
-						item5.Add("type", 5);
+						position_update.Add("type", 5);
 					}
 					else
 					{
-						item5.Add("type", 4);
+						position_update.Add("type", 4);
 					}
-					item5.Add("item", file_list_item);
-					result_queue.Enqueue(item5);
+					position_update.Add("item", file_list_item);
+					result_queue.Enqueue(position_update);
 				}
-				Hashtable item1 = new Hashtable();
-				item1.Add("type", 2);
-				item1.Add("item", file_list_item);
-				item1.Add("column", 2);
+				Hashtable status_update = new Hashtable();
+				status_update.Add("type", 2);
+				status_update.Add("item", file_list_item);
+				status_update.Add("column", 2);
 				switch (status)
 				{
 					case _apc_hash_status.APC_HINFO_READY:
-						item1.Add("text", "OK");
+						status_update.Add("text", "OK");
 						break;
 					case _apc_hash_status.APC_HINFO_PROCESSED:
-						item1.Add("text", "Processed");
+						status_update.Add("text", "Processed");
 						break;
 					case _apc_hash_status.APC_HINFO_UPLOADABLE:
-						item1.Add("text", "Uploadable");
+						status_update.Add("text", "Uploadable");
 						break;
 					case _apc_hash_status.APC_HINFO_FILTERED:
-						item1.Add("text", "Filtered");
+						status_update.Add("text", "Filtered");
 						break;
 					default:
-						item1.Add("text", "Unknown!!!");
+						status_update.Add("text", "Unknown!!!");
 						break;
 				}
-				result_queue.Enqueue(item1);
-				Hashtable item2 = new Hashtable();
-				item2.Add("type", 2);
-				item2.Add("item", file_list_item);
-				item2.Add("column", 6);
-				item2.Add("text", retry_string);
-				result_queue.Enqueue(item2);
+				result_queue.Enqueue(status_update);
+				Hashtable retry_update = new Hashtable();
+				retry_update.Add("type", 2);
+				retry_update.Add("item", file_list_item);
+				retry_update.Add("column", 6);
+				retry_update.Add("text", retry_string);
+				result_queue.Enqueue(retry_update);
 				if (file_recheck_retries.ContainsKey(filename))
 				{
-					Hashtable item = new Hashtable();
-					item.Add("type", 2);
-					item.Add("item", file_list_item);
-					item.Add("column", 7);
-					item.Add("text", file_recheck_retries[filename].ToString());
-					result_queue.Enqueue(item);
+					Hashtable retries_update = new Hashtable();
+					retries_update.Add("type", 2);
+					retries_update.Add("item", file_list_item);
+					retries_update.Add("column", 7);
+					retries_update.Add("text", file_recheck_retries[filename].ToString());
+					result_queue.Enqueue(retries_update);
 				}
 				else
 				{
@@ -1334,8 +1317,8 @@ namespace apcdemo
 				Logger.log_trace("Upload " + upload_id + " progress aborted: " + filename);
 				return 1; //stop the upload
 			}
-			String comma = " - ";
-			Logger.log_trace("Upload progress: " + filename + comma + ul_now + comma + ul_total);
+			String separator = " - ";
+			Logger.log_trace("Upload progress: " + filename + separator + ul_now + separator + ul_total);
 			int ul_progress = 0;
 			if (ul_total > 0)
 			{
